@@ -242,7 +242,7 @@ namespace Alvovio.Diag.Products
             SelectedOption.LoadValue(value_list, "WPP");
             // Throws if "WPPAction" is missing or not a WPPLogType name.
             SelectedOption.Action = (WPPLogType)Enum.Parse(typeof(WPPLogType), value_list["WPPAction"].ToString());
-            SelectedOption.LoadValue(value_list, "WPPLogTraceLevel");
+            SelectedOption.LogTraceLevel = (SelsarexWPPOptionModel.EPMPWPPTracingLevel)Enum.Parse(typeof(SelsarexWPPOptionModel.EPMPWPPTracingLevel), value_list["WPPLogTraceLevel"].ToString());
             // After a load, registry values are cleared and providers disabled, so the restored
             // state comes only from the option model.
             foreach (DebugOption item in Controls)
