@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using Alvovio.Diag.Framework;
 using Alvovio.Diag.Framework.Win;
 using Alvovio.Diag.Products;
 using Xunit;
@@ -17,6 +19,8 @@ namespace Alvovio.Diag.Products.Tests
     internal static class Machine
     {
         internal const string Silo = @"HKEY_LOCAL_MACHINE\SOFTWARE\Selsarex\{0C55C096-0F1D-4F28-AAA2-85EF591126E7}";
+        internal const string Scs = "Alvovio Endpoint Protection Cloud";
+        internal const string EPCloud = "Alvovio Endpoint Protection";
 
         internal static void Load(string reg)
         {
@@ -33,9 +37,33 @@ namespace Alvovio.Diag.Products.Tests
         /// <summary>
         /// The silo key of an installed product, as .reg text.
         /// </summary>
-        internal static string Product(string name, string version)
+        internal static string Product(string name, string version = "22.20.2.57")
         {
             return $"[{Silo}]\n\"PRODUCTNAME\"=\"{name}\"\n\"PRODUCTVERSION\"=\"{version}\"\n";
+        }
+
+        /// <summary>
+        /// Loads the machine and gives the EPMP product after the host's OnInit.
+        /// </summary>
+        internal static EPMP Epmp(string reg)
+        {
+            Load(reg);
+            EPMP product = new EPMP() { Db = new Db() };
+            product.OnInit();
+            return product;
+        }
+
+        /// <summary>
+        /// The value of the one row of a table with that name.
+        /// </summary>
+        internal static string Row(Db db, string table, string name)
+        {
+            return db.Rows.Single(r => r.Table == table && r.Name == name).Value;
+        }
+
+        internal static string Reg(string key, string name)
+        {
+            return RegKey.Open(key, SystemView.Default).GetStringValue(name, null);
         }
     }
 }
