@@ -258,13 +258,11 @@ namespace Alvovio.Diag.Tables
         {
             ShortName = shortName;
             Version = version;
-            InstalledAppName = installedAppName;
             Status = status;
         }
 
         public string ShortName { get; private set; }
         public string Version { get; private set; }
-        public string InstalledAppName { get; private set; }
         public SdProdVersionTbl.VersionStatus Status { get; private set; }
     }
 

@@ -46,20 +46,15 @@ namespace Alvovio.Diag.Framework.WinApi.EventTracing
         public abstract List<Provider> ProviderList { get; }
 
         /// <summary>
-        /// The .etl file of the last start.
-        /// </summary>
-        public string FileName { get; private set; }
-
-        /// <summary>
         /// Creates the .etl file with the session id, level and provider GUIDs in it, and marks
         /// the session as running.
         /// </summary>
         public void Start()
         {
-            FileName = Path.Combine(OutputDirectory, base_filename + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".etl");
+            string fileName = Path.Combine(OutputDirectory, base_filename + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".etl");
             List<string> lines = new List<string>() { "Session " + SessionId, "Level " + (int)LogTraceLevel };
             lines.AddRange(ProviderList.Select(p => "Provider " + p.guid));
-            File.WriteAllLines(FileName, lines);
+            File.WriteAllLines(fileName, lines);
             RunningSessions.Add(SessionId);
         }
 
