@@ -49,13 +49,14 @@ namespace Alvovio.Diag.Products.Tests
         [Fact]
         public void RegistryReadsGiveNullForWhatIsMissingOrOfAnotherKind()
         {
-            Machine.Load($"[{Machine.Silo}]\n\"Text\"=\"{Path.GetTempPath().TrimEnd('/')}\"\n\"Gone\"=\"/no/such/dir\"\n\"Number\"=dword:00000001\n");
+            string dir = Path.GetTempPath().TrimEnd('/');
+            Machine.Load($"[{Machine.Silo}]\n\"Text\"=\"{dir}\"\n\"Gone\"=\"/no/such/dir\"\n\"Number\"=dword:00000001\n");
             RegKey key = RegKey.Open(Machine.Silo, SystemView.Default);
 
-            Assert.Equal(Path.GetTempPath().TrimEnd('/'), CommonMethods.ReadRegString(Machine.Silo, "Text", SystemView.Default));
+            Assert.Equal(dir, CommonMethods.ReadRegString(Machine.Silo, "Text", SystemView.Default));
             Assert.Null(CommonMethods.ReadRegString(key, "Number"));
             Assert.Null(CommonMethods.ReadRegString(Machine.Silo + @"\Missing", "Text", SystemView.Default));
-            Assert.Equal(Path.GetTempPath().TrimEnd('/'), CommonMethods.ReadRegDir(key, "Text"));
+            Assert.Equal(dir, CommonMethods.ReadRegDir(key, "Text"));
             Assert.Null(CommonMethods.ReadRegDir(key, "Gone"));
         }
 
