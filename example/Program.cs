@@ -44,6 +44,8 @@ namespace Alvovio.Diag.Example
             int level = args.Length == 4 ? Array.IndexOf(Enum.GetNames(typeof(SelsarexWPPOptionModel.EPMPWPPTracingLevel)), args[3]) : -1;
             if (args[1] == "collect" && args.Length == 2)
                 Collect(epmp, products);
+            else if (args[1] == "debug" && route >= 0 && level >= 0 && !products.Any(p => p.HasAdvancedDebugOptions))
+                return Fail("no product on this machine has advanced debug options");
             else if (args[1] == "debug" && route >= 0 && level >= 0)
                 Debug(products.First(p => p.HasAdvancedDebugOptions), route, level);
             else if (args[1] == "fix" && args.Length > 2)
@@ -53,9 +55,9 @@ namespace Alvovio.Diag.Example
             return 0;
         }
 
-        private static int Fail()
+        private static int Fail(string message = Usage)
         {
-            Console.Error.WriteLine(Usage);
+            Console.Error.WriteLine(message);
             return 2;
         }
 
