@@ -44,10 +44,14 @@ namespace Alvovio.Diag.Example
             int level = args.Length == 4 ? Array.IndexOf(Enum.GetNames(typeof(SelsarexWPPOptionModel.EPMPWPPTracingLevel)), args[3]) : -1;
             if (args[1] == "collect" && args.Length == 2)
                 Collect(epmp, products);
-            else if (args[1] == "debug" && route >= 0 && level >= 0 && !products.Any(p => p.HasAdvancedDebugOptions))
-                return Fail("no product on this machine has advanced debug options");
             else if (args[1] == "debug" && route >= 0 && level >= 0)
-                Debug(products.First(p => p.HasAdvancedDebugOptions), route, level);
+            {
+                // The host offers the advanced debug options page only for a product that has one.
+                ProductWrite product = products.FirstOrDefault(p => p.HasAdvancedDebugOptions);
+                if (product == null)
+                    return Fail("no product on this machine has advanced debug options");
+                Debug(product, route, level);
+            }
             else if (args[1] == "fix" && args.Length > 2)
                 Fix(products.OfType<IAutofixProductPlugin>().First(), args.Skip(2));
             else
