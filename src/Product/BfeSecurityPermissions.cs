@@ -25,7 +25,7 @@ namespace Alvovio.Diag.Products.Product
             {WellKnownSidType.LocalSystemSid, System.Security.AccessControl.RegistryRights.FullControl},
             {WellKnownSidType.BuiltinAdministratorsSid, System.Security.AccessControl.RegistryRights.FullControl},
             {WellKnownSidType.BuiltinUsersSid, System.Security.AccessControl.RegistryRights.ExecuteKey},
-            {WellKnownSidType.WorldSid, System.Security.AccessControl.RegistryRights.FullControl},
+            {WellKnownSidType.WorldSid, System.Security.AccessControl.RegistryRights.ReadKey},
         };
     }    
 }

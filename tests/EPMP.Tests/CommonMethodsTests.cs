@@ -82,7 +82,7 @@ namespace Alvovio.Diag.Products.Tests
             Assert.Equal(new[] { @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Services\BFE\Parameters" }, nsb.Keys);
 
             Assert.Equal(RegistryRights.ExecuteKey, BfeSecurityPermissions.Permissions[WellKnownSidType.BuiltinUsersSid]);
-            Assert.Equal(3, BfeSecurityPermissions.Permissions.Values.Count(r => r == RegistryRights.FullControl));
+            Assert.Equal(RegistryRights.ReadKey, BfeSecurityPermissions.Permissions[WellKnownSidType.WorldSid]);
         }
     }
 }
