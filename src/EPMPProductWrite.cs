@@ -137,9 +137,8 @@ namespace Alvovio.Diag.Products
                 // empty version nothing is written.
                 if (!string.IsNullOrEmpty(Version))
                 {
-                    // The silo is fixed to SBE's GUID whatever settings object is passed in.
-                    new SelsarexPaths(this, SBE.SiloGUID).Map();
-                    new SdProdVar(ShortName, SiloID, SdProdVarTbl.ValueType.String, SBE.SiloGUID).Write(Db);
+                    new SelsarexPaths(this, CurrentProductSettings.Prod_GUID).Map();
+                    new SdProdVar(ShortName, SiloID, SdProdVarTbl.ValueType.String, CurrentProductSettings.Prod_GUID).Write(Db);
                 }
             }
             catch (Exception ex)
