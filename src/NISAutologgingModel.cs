@@ -43,7 +43,7 @@ namespace Alvovio.Diag.Products
             Controls = new List<DebugOption>()
             {
                 new DebugRegValue("", AutologgingKey, "Start", RegValueKind.DWord, SystemView.Default, null)
-                    { InterpretIfMissingValue = 0, DefaultDebugEnabledValue = 0 },
+                    { InterpretIfMissingValue = 0, DefaultDebugEnabledValue = 1 },
                 new DebugRegValue("", AutologgingKey, "Guid", RegValueKind.String, SystemView.Default, null)
                     { InterpretIfMissingValue = string.Empty, DefaultDebugEnabledValue = "{" + System.Guid.NewGuid().ToString() + "}", Visible = false },
                 new DebugRegValue(string.Empty, AutologgingKey, "Status", RegValueKind.DWord, SystemView.Default, null)

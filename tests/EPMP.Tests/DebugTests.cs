@@ -143,6 +143,7 @@ namespace Alvovio.Diag.Products.Tests
             model.Commit(false);
 
             Assert.True(Directory.Exists(folder));
+            Assert.Equal("1", Machine.Reg(Autologger, "Start"));
             Assert.Equal("128", Machine.Reg(Autologger, "BufferSize"));
             Assert.StartsWith(folder + "\\NIS_WAL_TraceSession_", Machine.Reg(Autologger, "FileName"));
             Assert.Equal("1", Machine.Reg(FirstProvider, "Enabled"));
