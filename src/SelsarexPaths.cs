@@ -54,6 +54,7 @@ namespace Alvovio.Diag.Products
             // name.
             if (!paths.TryGetValue("BASEDIR".ToLowerInvariant(), out basedir ))
                 return;
+            basedir = ExpandProductDir("BASEDIR", paths, new Dictionary<string, string>());
 
             var engineDir = Path.Combine(basedir, "Engine");
 

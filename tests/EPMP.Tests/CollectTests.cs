@@ -16,7 +16,8 @@ namespace Alvovio.Diag.Products.Tests
     {
         private const string Paths = @"
 [HKEY_LOCAL_MACHINE\SOFTWARE\Selsarex\{0C55C096-0F1D-4F28-AAA2-85EF591126E7}\Common Client\PathExpansionMap]
-""BASEDIR""=""C:\\Base""
+""ROOT""=""C:\\Root""
+""BASEDIR""=""%ROOT%\\Base""
 ""SUBDIR""=""%basedir%\\Sub""
 ""LOOPA""=""%LOOPB%\\a""
 ""LOOPB""=""%LOOPA%\\b""
@@ -45,13 +46,13 @@ namespace Alvovio.Diag.Products.Tests
 
             product.CollectProduct();
 
-            Assert.Equal(@"C:\Base", Machine.Row(product.Db, "MapDir", "Selsarex_BASEDIR"));
-            Assert.Equal(@"C:\Base\Sub", Machine.Row(product.Db, "MapDir", "Selsarex_SUBDIR"));
+            Assert.Equal(@"C:\Root\Base", Machine.Row(product.Db, "MapDir", "Selsarex_BASEDIR"));
+            Assert.Equal(@"C:\Root\Base\Sub", Machine.Row(product.Db, "MapDir", "Selsarex_SUBDIR"));
             Assert.Equal(@"\b\a", Machine.Row(product.Db, "MapDir", "Selsarex_LOOPA"));
             Assert.Equal(@"\x", Machine.Row(product.Db, "MapDir", "Selsarex_USESNAME"));
             Assert.DoesNotContain(product.Db.Rows, r => r.Name == "Selsarex_NAME");
-            Assert.Equal(Path.Combine(@"C:\Base", "Engine"), Machine.Row(product.Db, "MapDir", "Selsarex_ENGINE_BYSH"));
-            Assert.Equal(Path.Combine(@"C:\Base", "Engine64"), Machine.Row(product.Db, "MapDir", "Selsarex_ENGINE64_BYSH"));
+            Assert.Equal(Path.Combine(@"C:\Root\Base", "Engine"), Machine.Row(product.Db, "MapDir", "Selsarex_ENGINE_BYSH"));
+            Assert.Equal(Path.Combine(@"C:\Root\Base", "Engine64"), Machine.Row(product.Db, "MapDir", "Selsarex_ENGINE64_BYSH"));
             Assert.Equal(@"C:\Program Files", Machine.Row(product.Db, "MapDir", "ProgramFiles32"));
 
             product = Machine.Epmp(Machine.Product(Machine.Scs) + Paths + "\"ProgramFilesDir (x86)\"=\"C:\\\\x86\"\n");
