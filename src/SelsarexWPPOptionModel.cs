@@ -208,7 +208,7 @@ namespace Alvovio.Diag.Products
         {
             get
             {
-                return (Value == null).ToString();
+                return (Value != null).ToString();
             }
             set
             {

@@ -45,6 +45,7 @@ namespace Alvovio.Diag.Products.Tests
             EPMP product = Machine.Epmp(Machine.Product(Machine.Scs));
             NISDebugModel model = TurnOn(product, WPPLogType.WinAPI, SelsarexWPPOptionModel.EPMPWPPTracingLevel.Verbose);
             ICollection<IDebugActionItem> off = model.DebugActionsOff;
+            Assert.Equal("True", model.WppModel.SelectedOption.DisplayValue);
 
             Take(model.DebugActionsOn);
 
