@@ -41,7 +41,6 @@ namespace Alvovio.Diag.Products
                 CurrentSCProdBuildSetting = new EPCloudProductSettings(); // default is SBE
                 try
                 {
-                    // The key is opened here but never disposed.
                     sdSoftwareRegKey = RegKey.Open(@"HKLM\Software\Selsarex\{0C55C096-0F1D-4F28-AAA2-85EF591126E7}", SystemView.Default);
                 }
                 catch
@@ -69,24 +68,23 @@ namespace Alvovio.Diag.Products
                                     CurrentSCProdBuildSetting = new SCSProductSettings { IsInstalled = true };
                                     break;
                             }
+                        }
 
-                            // SERVICENAME is tried only when PRODUCTNAME was present but
-                            // unrecognised. If PRODUCTNAME is empty, SERVICENAME is never read.
-                            if (!CurrentSCProdBuildSetting.IsInstalled)
+                        // SERVICENAME is tried when PRODUCTNAME is missing, empty or unrecognised.
+                        if (!CurrentSCProdBuildSetting.IsInstalled)
+                        {
+                            ProductName = sdSoftwareRegKey.GetStringValue("SERVICENAME", "");
+                            if (!ProductName.IsNullOrEmpty())
                             {
-                                ProductName = sdSoftwareRegKey.GetStringValue("SERVICENAME", "");
-                                if (!ProductName.IsNullOrEmpty())
+                                switch (ProductName)
                                 {
-                                    switch (ProductName)
-                                    {
-                                        case ("Endpoint Protection.cloud"):
-                                            CurrentSCProdBuildSetting = new EPCloudProductSettings { IsInstalled = true };
-                                            break;
-                                        case ("Alvovio Unified Endpoint Protection"):
-                                        case ("Alvovio Endpoint Protection Cloud"):
-                                            CurrentSCProdBuildSetting = new SCSProductSettings { IsInstalled = true };
-                                            break;
-                                    }
+                                    case ("Endpoint Protection.cloud"):
+                                        CurrentSCProdBuildSetting = new EPCloudProductSettings { IsInstalled = true };
+                                        break;
+                                    case ("Alvovio Unified Endpoint Protection"):
+                                    case ("Alvovio Endpoint Protection Cloud"):
+                                        CurrentSCProdBuildSetting = new SCSProductSettings { IsInstalled = true };
+                                        break;
                                 }
                             }
                         }
@@ -98,8 +96,16 @@ namespace Alvovio.Diag.Products
                 if (CurrentSCProdBuildSetting.IsInstalled)
                 {
                     // The version text is parsed by the Version setter, which throws on a part
-                    // that isn't numeric. That throw is outside the try.
-                    CurrentSCProdBuildSetting.Version = sdSoftwareRegKey.GetStringValue("PRODUCTVERSION", "");
+                    // that isn't numeric, such as an empty version. The product stays installed.
+                    try
+                    {
+                        CurrentSCProdBuildSetting.Version = sdSoftwareRegKey.GetStringValue("PRODUCTVERSION", "");
+                    }
+                    catch { }
+                }
+                if (sdSoftwareRegKey != null)
+                {
+                    sdSoftwareRegKey.Dispose();
                 }
                 // The object was set to non-null above, so this fallback never takes effect.
                 CurrentSCProdBuildSetting = CurrentSCProdBuildSetting ?? new SCSProductSettings();

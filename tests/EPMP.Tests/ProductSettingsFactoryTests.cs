@@ -33,7 +33,7 @@ namespace Alvovio.Diag.Products.Tests
         }
 
         [Fact]
-        public void ServiceNameIsReadOnlyWhenTheProductNameIsThereButUnknown()
+        public void ServiceNameIsReadWhenTheProductNameIsUnknownOrMissing()
         {
             string service = "\"SERVICENAME\"=\"Alvovio Unified Endpoint Protection\"\n";
             Machine.Load(Machine.Product("Some Other Product") + service);
@@ -41,7 +41,7 @@ namespace Alvovio.Diag.Products.Tests
             Assert.True(ProductSettingsFactory.GetCurrentSCProductBuildSetting().IsInstalled);
 
             Machine.Load($"[{Machine.Silo}]\n" + service);
-            Assert.False(ProductSettingsFactory.GetCurrentSCProductBuildSetting().IsInstalled);
+            Assert.True(ProductSettingsFactory.GetCurrentSCProductBuildSetting().IsInstalled);
         }
 
         [Fact]
