@@ -67,7 +67,7 @@ namespace Alvovio.Diag.Products
             };
             // Providers are added after the fixed values, with TraceLevel at its default of 0
             // since the constructor never sets it.
-            foreach (Provider provider in new SelsarexWppLogger(EPMP.CurrentProductSettings.Prod_ShortName, (WinApi.EventTracing.TraceLevel)4).ProviderList)
+            foreach (Provider provider in new SelsarexWppLogger(EPMP.CurrentProductSettings.Prod_ShortName, WinApi.EventTracing.TraceLevel.INFORMATION).ProviderList)
                 Controls.Add(new AutoLogProvider(SessionName, provider.guid, TraceLevel, false));
         }
 

@@ -175,7 +175,7 @@ namespace Alvovio.Diag.Products
             // list above.
             int l = Convert.ToInt32(SelectedOption.LogTraceLevel);
             // Providers come after the nine fixed controls, so FileName stays at index 7.
-            foreach (Provider provider in new SelsarexWppLogger(EPMP.CurrentProductSettings.Prod_ShortName, (WinApi.EventTracing.TraceLevel)4).ProviderList)  ///syncro with 4 {} below
+            foreach (Provider provider in new SelsarexWppLogger(EPMP.CurrentProductSettings.Prod_ShortName, WinApi.EventTracing.TraceLevel.INFORMATION).ProviderList)  ///syncro with the plus 4 below
                 Controls.Add(new AutoLogProvider(SessionName, provider.guid, l, true)); ///has RequiresReboot so no further control value for multiple provider is needed
         }
 
@@ -296,7 +296,7 @@ namespace Alvovio.Diag.Products
             // are.
             if (SelectedOption.SelectedIndex == 1)  ///WAL enabled
             {
-                ///if WAL Enabled then set each provider's trace level as WAL's  - plus 4 which fits to TraceLevel of 4{} in constructor
+                ///if WAL Enabled then set each provider's trace level as WAL's  - plus 4 which fits to TraceLevel INFORMATION (4) in constructor
                 foreach (DebugOption item in Controls)
                 {
                     if (item is AutoLogProvider)
