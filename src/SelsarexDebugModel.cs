@@ -292,9 +292,9 @@ namespace Alvovio.Diag.Products
          ///Selsarex specific: Turns on stream exporter and change its provider tracelevel
         public override void PreCommit()
         {
-            // Index 1 selects the autologger route; other choices leave provider levels as they
+            // Only the autologger route sets provider levels; other choices leave them as they
             // are.
-            if (SelectedOption.SelectedIndex == 1)  ///WAL enabled
+            if (SelectedOption.Action == WPPLogType.WinAutoLogger)  ///WAL enabled
             {
                 ///if WAL Enabled then set each provider's trace level as WAL's  - plus 4 which fits to TraceLevel INFORMATION (4) in constructor
                 foreach (DebugOption item in Controls)
