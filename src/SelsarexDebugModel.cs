@@ -173,10 +173,10 @@ namespace Alvovio.Diag.Products
             };
             // Reads the level from Controls[0], so the option model has to be added first in the
             // list above.
-            int l = Convert.ToInt32(SelectedOption.LogTraceLevel);
+            int traceLevel = Convert.ToInt32(SelectedOption.LogTraceLevel);
             // Providers come after the nine fixed controls, so FileName stays at index 7.
             foreach (Provider provider in new SelsarexWppLogger(EPMP.CurrentProductSettings.Prod_ShortName, WinApi.EventTracing.TraceLevel.INFORMATION).ProviderList)  ///syncro with the plus 4 below
-                Controls.Add(new AutoLogProvider(SessionName, provider.guid, l, true)); ///has RequiresReboot so no further control value for multiple provider is needed
+                Controls.Add(new AutoLogProvider(SessionName, provider.guid, traceLevel, true)); ///has RequiresReboot so no further control value for multiple provider is needed
         }
 
         /// <summary>
@@ -274,16 +274,16 @@ namespace Alvovio.Diag.Products
         {
             get
             {
-                List<IDebugActionItem> l = new List<IDebugActionItem>();
+                List<IDebugActionItem> actions = new List<IDebugActionItem>();
                 // The autologger session is stopped by name and the current FileName is added so
                 // the trace file can be collected.
                 if (SelectedOption.Action == WPPLogType.WinAutoLogger)
                 {
-                    StopAutoLogging s = new StopAutoLogging(EPMP.CurrentProductSettings.Prod_ShortName, SessionName);
-                    if (s.FilePaths != null)
-                         s.FilePaths.Add(FileName.DisplayStringValue);
-                    l.Add(s);
-                    return l;
+                    StopAutoLogging stopAutoLogging = new StopAutoLogging(EPMP.CurrentProductSettings.Prod_ShortName, SessionName);
+                    if (stopAutoLogging.FilePaths != null)
+                         stopAutoLogging.FilePaths.Add(FileName.DisplayStringValue);
+                    actions.Add(stopAutoLogging);
+                    return actions;
                 }
                 return SelectedOption.DebugActionsOff;
             }
