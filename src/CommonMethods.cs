@@ -38,9 +38,8 @@ namespace Alvovio.Diag.Products
             // folder can be matched by suffix against a native path.
             Regex reg = new Regex("^(\\{){0,1}[0-9a-fA-F]{8}-[0-9a-fA-F]{4}-[0-9a-fA-F]{4}-[0-9a-fA-F]{4}-[0-9a-fA-F]{12}(\\}){0,1}",
                               RegexOptions.Singleline);
-            string replace = "";
             // Only a GUID at the very start is removed; a path without one comes back unchanged.
-            return reg.Replace(strTargetString, replace);
+            return reg.Replace(strTargetString, "");
         }
 
         public static List<KeyValuePair<string, string>> ParseValueData(byte[] data)

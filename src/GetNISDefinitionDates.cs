@@ -48,16 +48,12 @@ namespace Alvovio.Diag.Products
                             definitionGroup = definitioninfo.Name;
                             foreach (RegValue value in definitioninfo.Values)
                             {
-                                string valueName;
-                                string dateRevision;
-
-                                valueName = value.Name;
                                 // Keeps the text after the last backslash. For example, "a\b\rev"
                                 // gives "rev". With no backslash, LastIndexOf returns -1 and the
                                 // whole string is kept.
                                 int location = value.StringValue.LastIndexOf('\\');
-                                dateRevision = value.StringValue.Substring(location + 1);
-                                writeDefinitionDateRow.DefinitionDatesList.Add(new DefinitionDate(definitionGroup, valueName, dateRevision));
+                                string dateRevision = value.StringValue.Substring(location + 1);
+                                writeDefinitionDateRow.DefinitionDatesList.Add(new DefinitionDate(definitionGroup, value.Name, dateRevision));
                             }
                         }
                     }

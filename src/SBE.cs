@@ -126,13 +126,11 @@ namespace Alvovio.Diag.Products
             SetRIDs();
 
             //The report link is pretty much known. Write it at the time of snap shot.
-            var reportLinkKeyReport = new SymHelpLink(SymHelpLink.Key.Report, "SCS_LT", "EPMP.0", (int)Brand);
             // Both links are written every time, whether or not the product is installed.
-            reportLinkKeyReport.Write(Db);
+            new SymHelpLink(SymHelpLink.Key.Report, "SCS_LT", "EPMP.0", (int)Brand).Write(Db);
 
             //The report link is pretty much known. Write it at the time of snap shot.
-            var reportLinkKeyDebugSettings = new SymHelpLink(SymHelpLink.Key.Oddbug, "SCS_LT", "EPMP.0", (int)Brand);
-            reportLinkKeyDebugSettings.Write(Db);
+            new SymHelpLink(SymHelpLink.Key.Oddbug, "SCS_LT", "EPMP.0", (int)Brand).Write(Db);
         }
 
         public override void ReadProduct()

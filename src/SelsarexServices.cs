@@ -31,8 +31,7 @@ namespace Alvovio.Diag.Products
                 AlvovioSecurityProductSettings prod_settings;
                 // Installed fills prod_settings; when it reports false, prod_settings is not used,
                 // so skip the collection and still report success.
-                bool is_installed = new ProductSettingsFactory().Installed(out prod_settings);
-                if (is_installed == false)
+                if (!new ProductSettingsFactory().Installed(out prod_settings))
                     return SdCmdTbl.Status.OK;
                 // An explicit Name wins; otherwise the output is named from the product short name
                 // plus "Services".
